@@ -484,4 +484,169 @@ namespace CAN_MonitorApp {
 
         #endregion
     }
+    
+    /// <summary>
+    /// The vtable follows the order of declaration, which is ascending DispId; the COM server lays
+    /// out its methods in the same order.
+    /// </summary>
+    [ComImport()]
+    [Guid("A7E564D1-30CB-44E6-A5BE-0A0C94599073")]
+    [InterfaceType(ComInterfaceType.InterfaceIsDual)]
+    [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
+    public interface IApplication {
+        [DispId(1)] void Connect(int bConnect);
+        [DispId(6)] void LoadAllDll();
+        [DispId(7)] void UnLoadAllDll();
+        [DispId(8)] void StartTxMsgBlock();
+        [DispId(9)] void StopTxMsgBlock();
+        [DispId(10)] void ResetHW();
+        [DispId(11)] void ResetSW();
+        [DispId(12)] void StartLogging();
+        [DispId(13)] void StopLogging();
+        [DispId(14)] void WriteToLogFile(ushort BlockIndex, [MarshalAs(UnmanagedType.BStr)] string pcStr);
+        [DispId(15)] void DisplayWindow(eWindow eWhichWindow);
+        [DispId(20)] void SendKeyValue(byte keyval);
+        [DispId(21)] void LoadConfiguration([MarshalAs(UnmanagedType.BStr)] string FileName);
+        [DispId(22)] void ImportDatabase([MarshalAs(UnmanagedType.BStr)] string DBFilePath);
+        [DispId(23)] void EnableDisableHandlers(int bEnable, eHandlerType eType);
+        [DispId(24)] void GetErrorCounter(ref byte Tx, ref byte Rx, int nChannel);
+        [DispId(25)] void SendCANMSg(ref CAN_MSGS sMsg);
+        [DispId(26)] void GetNetworkStatistics(int nChannel, ref sBUSSTATISTICS_USR sStat);
+        [DispId(27)] void GetMsgInfo([MarshalAs(UnmanagedType.BStr)] string MsgName, ref sMESSAGESTRUCT sMsgStruct);
+        [DispId(28)] void SaveConfiguration();
+        [DispId(29)] void AddLoggingBlock(ref tagLoggingBlockUsr psLoggingBlock);
+        [DispId(30)] void SaveConfigurationAs([MarshalAs(UnmanagedType.BStr)] string ConfigPath);
+        [DispId(31)] void AddTxBlock(ref tagTxBlock_Usr psTxBlock);
+        [DispId(32)] void GetTxBlockCount(ref ushort Result);
+        [DispId(33)] void GetTxBlock(ushort BlockIndex, ref tagTxBlock_Usr psTxBlock);
+        [DispId(34)] void DeleteTxBlock(ushort BlockIndex);
+        [DispId(35)] void ClearTxBlockList();
+        [DispId(36)] void AddMsgToTxBlock(ushort BlockIndex, ref CAN_MSGS psMsg);
+        [DispId(37)] void GetMsgCount(ushort BlockIndex, ref ushort Result);
+        [DispId(38)] void GetMsgFromTxBlock(ushort BlockIndex, ushort MsgIndex, ref CAN_MSGS psMsg);
+        [DispId(39)] void DeleteMsgFromTxBlock(ushort BlockIndex, ushort FrameIndex);
+        [DispId(40)] void ClearMsgList([In] ushort BlockIndex);
+        [DispId(41)] void AddFilterScheme([In] [MarshalAs(UnmanagedType.BStr)] string pcFilterName, [In] bool FilterType);
+        [DispId(42)] void GetFilterScheme([In] ushort FilterSchINdex, [In] [MarshalAs(UnmanagedType.BStr)] string pcFilterName, [In] ref bool FilterType);
+        [DispId(43)] void GetFilterSchCount(out ushort pTotal);
+        [DispId(44)] void UpdateFilterSch([In] ushort FilterSchINdex, [In] ref SFILTER_USR psFilter);
+        [DispId(45)] void GetFilterCountInSch([In] ushort FilterSchINdex, out ushort pTotal);
+        [DispId(46)] void GetFilterInFilterSch([In] ushort FilterSchINdex, [In] ushort FilterIndex, out SFILTER_USR psFilter);
+        [DispId(47)] void DeleteFilterInSch([In] ushort FilterSchINdex, [In] ushort FilterIndex);
+        [DispId(48)] void EnableFilterSch([In] EFILTERMODULE eModule, [In] int Enable);
+        [DispId(49)] void AddSimulatedSystem([In] [MarshalAs(UnmanagedType.BStr)] string pcSimPath);
+        [DispId(50)] void GetSimulatedSystemCount(out ushort pSimTotal);
+        [DispId(51)] void GetSimulatedSystemName([In] ushort SimSysIndex, [MarshalAs(UnmanagedType.BStr)] out string pcSimPath);
+        [DispId(52)] void DeleteSimulatedSystem([In] ushort SimSysIndex);
+        [DispId(53)] void RemoveLoggingBlock([In] ushort BlockIndex);
+        [DispId(54)] void GetLoggingBlockCount(out ushort BlockCount);
+        [DispId(55)] void ClearLoggingBlockList();
+        [DispId(56)] void GetLoggingBlock([In] ushort BlockIndex, out tagLoggingBlockUsr psLoggingBlock);
+    }
+    
+    [ComImport()]
+    [Guid("A7E564D1-30CB-44E6-A5BE-0A0C94599073")]
+    [CoClass(typeof(ApplicationClass))]
+    public interface Application : IApplication, _IAppEvents_Event {
+    }
+    
+    [ComImport()]
+    [Guid("12324088-748E-4017-BA5A-3B7F61CE8FBF")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [TypeLibType(TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDispatchable)]
+    public interface _IAppEvents {
+        [DispId(1)] void OnMessageReceived(CAN_MSGS a);
+    }
+    
+    [ComVisible(false)]
+    public delegate void _IAppEvents_OnMessageReceivedEventHandler(CAN_MSGS a);
+    
+    [ComEventInterface(typeof(_IAppEvents), typeof(_IAppEvents_EventProvider))]
+    [ComVisible(false)]
+    public interface _IAppEvents_Event {
+        event _IAppEvents_OnMessageReceivedEventHandler OnMessageReceived;
+    }
+    
+    internal sealed partial class _IAppEvents_EventProvider
+    {
+        event _IAppEvents_OnMessageReceivedEventHandler _IAppEvents_Event.OnMessageReceived
+        {
+            add { add_OnMessageReceived(value); }
+            remove { remove_OnMessageReceived(value); }
+        }
+
+        /// <summary>
+        /// Every helper still advised is unadvised and the connection point is released, so the
+        /// server calls no sink of this provider any more.
+        /// </summary>
+        ~_IAppEvents_EventProvider()
+        {
+            lock(this)
+            {
+                if (m_ConnectionPoint == null)
+                    return;
+                foreach (_IAppEvents_SinkHelper helper in m_aEventSinkHelpers)
+                    m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                m_ConnectionPoint = null;
+                m_aEventSinkHelpers = null;
+            }
+        }
+    }
+    
+    public enum eWindow {
+        
+        MessageWindow = 0,
+        
+        TraceWindow = 1,
+        
+        GraphWindow = 2,
+        
+        SignalWatchWindow = 3,
+    }
+    
+    public enum eHandlerType {
+        
+        MessageHandler = 0,
+        
+        TimerHandler = 1,
+        
+        KeyHandler = 2,
+        
+        ErrorHandler = 3,
+    }
+    
+    [StructLayout(LayoutKind.Sequential, Pack=4)]
+    public struct sBUSSTATISTICS_USR {
+        public uint m_unTotalMsgCount;
+        public uint m_unStdMsgCount;
+        public uint m_unExtdMsgCount;
+    }
+    
+    [StructLayout(LayoutKind.Sequential, Pack=4)]
+    public struct sMESSAGESTRUCT {
+        public uint m_unMsgID;
+        public byte m_ucDataLen;
+    }
+    
+    [StructLayout(LayoutKind.Sequential, Pack=4)]
+    public struct tagTxBlock_Usr {
+        public byte m_bTimeTriggered;
+        public uint m_unTimeInterval;
+        public byte m_bKeyTriggered;
+        public byte m_ucKeyValue;
+    }
+    
+    [StructLayout(LayoutKind.Sequential, Pack=4)]
+    public struct tagLoggingBlockUsr {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)]
+        public string m_acFilePath;
+        public byte m_bOverwrite;
+    }
+    
+    [StructLayout(LayoutKind.Sequential, Pack=4)]
+    public struct SFILTER_USR {
+        public uint m_unFromMsgID;
+        public uint m_unToMsgID;
+    }
 }
