@@ -14,9 +14,14 @@ typedef struct { uint32_t a; uint16_t b, c; uint8_t d[8]; } GUID;
 #define E_NOINTERFACE 0x80004002
 #define E_FAIL 0x80004005
 #define E_INVALIDARG 0x80070057
+#define E_OUTOFMEMORY 0x8007000E
 #define NOCONNECTION 0x80040200
 #define NCH 2
 #define NSINK 16
+#define NTX 8
+#define NFR 8
+#define NSIM 4
+#define PATH 260
 #define APP(p, f) ((App *)((char *)(p) - offsetof(App, f)))
 #define VT(p, i, T) ((T)(*(void ***)(p))[i])
 #define EQ(x, y) (!memcmp(x, y, sizeof(GUID)))
@@ -30,12 +35,22 @@ static const GUID IID_IUnknown = COMGUID(0, 0, 0), IID_IDispatch = COMGUID(0x204
 
 typedef struct { uint32_t id; uint8_t ext, rtr, len, data[8], ch; } Msg; /* CAN_MSGS */
 typedef struct { uint32_t total, std, ext; } Stat;                        /* sBUSSTATISTICS_USR */
+typedef struct { uint8_t time; uint32_t interval; uint8_t key, keyval; } TxBlk; /* tagTxBlock_Usr */
+typedef struct { TxBlk b; uint16_t n; Msg m[NFR]; } Tx;
+
+/* What a configuration file holds. */
+typedef struct {
+  uint16_t ntx, nsim;
+  Tx tx[NTX];
+  uint16_t sim[NSIM][PATH]; /* UTF-16, as the BSTRs came */
+} Config;
 
 typedef struct App {
   void **vt, **cpc, **cp; /* IApplication, IConnectionPointContainer, IConnectionPoint */
   uint32_t refs, cookies, cookie[NSINK];
   void *sinks[NSINK];
-  int connected;
+  int connected, started;
+  Config c;
   Stat stat[NCH];
   uint8_t txerr[NCH];
 } App;
@@ -148,23 +163,117 @@ static HRESULT GetNetworkStatistics(App *a, int ch, Stat *s) {
   return 0;
 }
 
+/* Lists: Add gives the next free element of a list of n, or 0 when it is full. */
+static void *Add(void *list, uint16_t *n, int max, size_t size) {
+  return *n < max ? memset((char *)list + (*n)++ * size, 0, size) : 0;
+}
+static HRESULT Del(void *list, uint16_t *n, int i, size_t size) {
+  if (i >= *n) return E_INVALIDARG;
+  memmove((char *)list + i * size, (char *)list + (i + 1) * size, (--*n - i) * size);
+  return 0;
+}
+#define ADD(list, n, max) Add(list, &(n), max, sizeof *(list))
+#define DEL(list, n, i) Del(list, &(n), i, sizeof *(list))
+#define ITX(i) if ((i) >= a->c.ntx) return E_INVALIDARG; Tx *t = &a->c.tx[i]
+
+static HRESULT AddTxBlock(App *a, TxBlk *b) {
+  Tx *t = ADD(a->c.tx, a->c.ntx, NTX);
+  return t ? t->b = *b, 0 : E_OUTOFMEMORY;
+}
+static HRESULT GetTxBlockCount(App *a, uint16_t *n) { return *n = a->c.ntx, 0; }
+static HRESULT GetTxBlock(App *a, uint16_t i, TxBlk *b) { ITX(i); return *b = t->b, 0; }
+static HRESULT DeleteTxBlock(App *a, uint16_t i) { return DEL(a->c.tx, a->c.ntx, i); }
+static HRESULT ClearTxBlockList(App *a) { return a->c.ntx = 0; }
+static HRESULT AddMsgToTxBlock(App *a, uint16_t i, Msg *m) {
+  ITX(i);
+  if (m->len > 8) return E_INVALIDARG;
+  Msg *slot = ADD(t->m, t->n, NFR);
+  return slot ? *slot = *m, 0 : E_OUTOFMEMORY;
+}
+static HRESULT GetMsgCount(App *a, uint16_t i, uint16_t *n) { ITX(i); return *n = t->n, 0; }
+static HRESULT GetMsgFromTxBlock(App *a, uint16_t i, uint16_t j, Msg *m) {
+  ITX(i);
+  return j < t->n ? *m = t->m[j], 0 : E_INVALIDARG;
+}
+static HRESULT DeleteMsgFromTxBlock(App *a, uint16_t i, uint16_t j) { ITX(i); return DEL(t->m, t->n, j); }
+static HRESULT ClearMsgList(App *a, uint16_t i) { ITX(i); return t->n = 0; }
+/* Transmission sends a block's frames once, each as SendCANMSg does. */
+static void SendBlocks(App *a, int key, uint8_t keyval) {
+  for (Tx *t = a->c.tx; t < a->c.tx + a->c.ntx; t++)
+    if (key ? t->b.key && t->b.keyval == keyval : t->b.time)
+      for (int j = 0; j < t->n; j++) SendCANMSg(a, &t->m[j]);
+}
+static HRESULT StartTxMsgBlock(App *a) {
+  if (!a->connected) return E_FAIL;
+  a->started = 1;
+  SendBlocks(a, 0, 0);
+  return 0;
+}
+static HRESULT StopTxMsgBlock(App *a) { return a->started = 0; }
+static HRESULT SendKeyValue(App *a, uint8_t keyval) {
+  if (a->started) SendBlocks(a, 1, keyval);
+  return 0;
+}
+
+/* A BSTR's characters (of the Basic Multilingual Plane) as UTF-8, at most PATH bytes. */
+static char *Utf8(const uint16_t *w, char *s) {
+  char *p = s;
+  for (; w && *w && p < s + PATH - 3; w++)
+    if (*w < 0x80) *p++ = *w;
+    else if (*w < 0x800) *p++ = 0xC0 | *w >> 6, *p++ = 0x80 | (*w & 63);
+    else *p++ = 0xE0 | *w >> 12, *p++ = 0x80 | (*w >> 6 & 63), *p++ = 0x80 | (*w & 63);
+  *p = 0;
+  return s;
+}
+static HRESULT AddSimulatedSystem(App *a, const uint16_t *path) {
+  uint16_t *sim = ADD(a->c.sim, a->c.nsim, NSIM);
+  if (!sim) return E_OUTOFMEMORY;
+  for (int k = 0; path && path[k] && k < PATH - 1; k++) sim[k] = path[k];
+  return 0;
+}
+static HRESULT GetSimulatedSystemCount(App *a, uint16_t *n) { return *n = a->c.nsim, 0; }
+static HRESULT GetSimulatedSystemName(App *a, uint16_t i, uint16_t **out) {
+  uint32_t k = 0, *b;
+  if (i >= a->c.nsim) return E_INVALIDARG;
+  while (a->c.sim[i][k]) k++;
+  b = malloc(4 + 2 * k + 2); /* a BSTR: its length in bytes, then its characters */
+  *b = 2 * k;
+  memcpy(*out = (uint16_t *)(b + 1), a->c.sim[i], 2 * k + 2);
+  return 0;
+}
+static HRESULT DeleteSimulatedSystem(App *a, uint16_t i) { return DEL(a->c.sim, a->c.nsim, i); }
+/* The stand-in cannot run a simulated system's code: it only says what it would do. */
+static HRESULT Dlls(App *a, const char *verb) {
+  char s[PATH];
+  for (int i = 0; i < a->c.nsim; i++) printf("stand-in: %s simulated system %s\n", verb, Utf8(a->c.sim[i], s));
+  return 0;
+}
+static HRESULT LoadAllDll(App *a) { return Dlls(a, "loads"); }
+static HRESULT UnLoadAllDll(App *a) { return Dlls(a, "unloads"); }
+static HRESULT EnableDisableHandlers(App *a, int on, int type) {
+  static const char *names[] = {"message", "timer", "key", "error"};
+  if (type < 0 || type > 3) return E_INVALIDARG;
+  printf("stand-in: %s handlers %s\n", names[type], on ? "enabled" : "disabled");
+  return 0;
+}
+
 static void *app_vt[] = {
   QI, AddRef, Release, NotImpl, NotImpl, NotImpl, NotImpl, /* IUnknown, IDispatch */
-  Connect, NotImpl /* LoadAllDll */, NotImpl /* UnLoadAllDll */, NotImpl /* StartTxMsgBlock */,
-  NotImpl /* StopTxMsgBlock */, ResetHW, ResetSW, NotImpl /* StartLogging */,
+  Connect, LoadAllDll, UnLoadAllDll, StartTxMsgBlock,
+  StopTxMsgBlock, ResetHW, ResetSW, NotImpl /* StartLogging */,
   NotImpl /* StopLogging */, NotImpl /* WriteToLogFile */, DisplayWindow,
-  NotImpl /* SendKeyValue */, NotImpl /* LoadConfiguration */, NotImpl /* ImportDatabase */,
-  NotImpl /* EnableDisableHandlers */, GetErrorCounter, SendCANMSg, GetNetworkStatistics,
+  SendKeyValue, NotImpl /* LoadConfiguration */, NotImpl /* ImportDatabase */,
+  EnableDisableHandlers, GetErrorCounter, SendCANMSg, GetNetworkStatistics,
   NotImpl /* GetMsgInfo */, NotImpl /* SaveConfiguration */, NotImpl /* AddLoggingBlock */,
-  NotImpl /* SaveConfigurationAs */, NotImpl /* AddTxBlock */, NotImpl /* GetTxBlockCount */,
-  NotImpl /* GetTxBlock */, NotImpl /* DeleteTxBlock */, NotImpl /* ClearTxBlockList */,
-  NotImpl /* AddMsgToTxBlock */, NotImpl /* GetMsgCount */, NotImpl /* GetMsgFromTxBlock */,
-  NotImpl /* DeleteMsgFromTxBlock */, NotImpl /* ClearMsgList */, NotImpl /* AddFilterScheme */,
+  NotImpl /* SaveConfigurationAs */, AddTxBlock, GetTxBlockCount,
+  GetTxBlock, DeleteTxBlock, ClearTxBlockList,
+  AddMsgToTxBlock, GetMsgCount, GetMsgFromTxBlock,
+  DeleteMsgFromTxBlock, ClearMsgList, NotImpl /* AddFilterScheme */,
   NotImpl /* GetFilterScheme */, NotImpl /* GetFilterSchCount */, NotImpl /* UpdateFilterSch */,
   NotImpl /* GetFilterCountInSch */, NotImpl /* GetFilterInFilterSch */,
-  NotImpl /* DeleteFilterInSch */, NotImpl /* EnableFilterSch */, NotImpl /* AddSimulatedSystem */,
-  NotImpl /* GetSimulatedSystemCount */, NotImpl /* GetSimulatedSystemName */,
-  NotImpl /* DeleteSimulatedSystem */, NotImpl /* RemoveLoggingBlock */,
+  NotImpl /* DeleteFilterInSch */, NotImpl /* EnableFilterSch */, AddSimulatedSystem,
+  GetSimulatedSystemCount, GetSimulatedSystemName,
+  DeleteSimulatedSystem, NotImpl /* RemoveLoggingBlock */,
   NotImpl /* GetLoggingBlockCount */, NotImpl /* ClearLoggingBlockList */, NotImpl /* GetLoggingBlock */};
 
 HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t ctx, const GUID *iid, void **out) {
