@@ -21,6 +21,10 @@ typedef struct { uint32_t a; uint16_t b, c; uint8_t d[8]; } GUID;
 #define NTX 8
 #define NFR 8
 #define NSIM 4
+#define NLOG 4
+#define NSCH 4
+#define NFLT 8
+#define NDB 32
 #define PATH 260
 #define APP(p, f) ((App *)((char *)(p) - offsetof(App, f)))
 #define VT(p, i, T) ((T)(*(void ***)(p))[i])
@@ -37,13 +41,23 @@ typedef struct { uint32_t id; uint8_t ext, rtr, len, data[8], ch; } Msg; /* CAN_
 typedef struct { uint32_t total, std, ext; } Stat;                        /* sBUSSTATISTICS_USR */
 typedef struct { uint8_t time; uint32_t interval; uint8_t key, keyval; } TxBlk; /* tagTxBlock_Usr */
 typedef struct { TxBlk b; uint16_t n; Msg m[NFR]; } Tx;
+typedef struct { char path[PATH]; uint8_t overwrite; } LogBlk; /* tagLoggingBlockUsr */
+typedef struct { uint32_t from, to; } Filter;                    /* SFILTER_USR */
+typedef struct { char name[64]; int pass; uint16_t n; Filter f[NFLT]; } Scheme;
+typedef struct { uint32_t id; uint8_t len; } MsgInfo;            /* sMESSAGESTRUCT */
+typedef struct { char name[64]; MsgInfo info; } DbMsg;
 
-/* What a configuration file holds. */
+/* What a configuration file holds, after its MAGIC. */
 typedef struct {
-  uint16_t ntx, nsim;
+  uint16_t ntx, nsim, nlog, nsch, ndb;
+  int filtering[2]; /* by EFILTERMODULE */
   Tx tx[NTX];
   uint16_t sim[NSIM][PATH]; /* UTF-16, as the BSTRs came */
+  LogBlk log[NLOG];
+  Scheme sch[NSCH];
+  DbMsg db[NDB];
 } Config;
+static const char MAGIC[8] = "CANCFG1";
 
 typedef struct App {
   void **vt, **cpc, **cp; /* IApplication, IConnectionPointContainer, IConnectionPoint */
@@ -51,13 +65,17 @@ typedef struct App {
   void *sinks[NSINK];
   int connected, started;
   Config c;
+  char file[PATH]; /* the current configuration file */
+  FILE *logs[NLOG];
   Stat stat[NCH];
   uint8_t txerr[NCH];
 } App;
 
+static HRESULT StopLogging(App *a);
 static uint32_t AddRef(App *a) { return ++a->refs; }
 static uint32_t Release(App *a) {
   if (--a->refs) return a->refs;
+  StopLogging(a);
   for (int i = 0; i < NSINK; i++)
     if (a->sinks[i]) VT(a->sinks[i], 2, uint32_t (*)(void *))(a->sinks[i]);
   free(a);
@@ -92,12 +110,6 @@ static HRESULT CpQI(void *p, const GUID *iid, void **out) {
 }
 static uint32_t CpAddRef(void *p) { return AddRef(APP(p, cp)); }
 static uint32_t CpRelease(void *p) { return Release(APP(p, cp)); }
-static HRESULT GetConnectionInterface(void *p, GUID *iid) { return *iid = IID_IAppEvents, 0; }
-static HRESULT GetConnectionPointContainer(void *p, void **out) {
-  *out = &APP(p, cp)->cpc;
-  AddRef(APP(p, cp));
-  return 0;
-}
 static HRESULT Advise(void *p, void *unk, uint32_t *cookie) {
   App *a = APP(p, cp);
   int i = 0;
@@ -119,10 +131,9 @@ static HRESULT Unadvise(void *p, uint32_t cookie) {
     }
   return NOCONNECTION;
 }
-static void *cp_vt[] = {CpQI, CpAddRef, CpRelease, GetConnectionInterface,
-                        GetConnectionPointContainer, Advise, Unadvise, NotImpl};
+static void *cp_vt[] = {CpQI, CpAddRef, CpRelease, NotImpl, NotImpl, Advise, Unadvise, NotImpl};
 
-/* A frame on the bus: counted, then handed to every sink. Mono's sink wrapper reads a by-value
+/* A frame on the bus: counted, logged, then handed to every sink. Mono's sink wrapper reads a by-value
    struct at the managed size of CAN_MSGS (24 bytes), so the 16 native bytes travel padded. */
 typedef struct { Msg m; uint8_t pad[8]; } MsgArg;
 static void Bus(App *a, const Msg *m) {
@@ -131,6 +142,12 @@ static void Bus(App *a, const Msg *m) {
   s->total++;
   if (m->ext) s->ext++;
   else s->std++;
+  for (int i = 0; i < NLOG; i++)
+    if (a->logs[i]) {
+      fprintf(a->logs[i], "%u 0x%X %u", m->ch, m->id, m->len);
+      for (int k = 0; k < m->len; k++) fprintf(a->logs[i], " %02X", m->data[k]);
+      fputc('\n', a->logs[i]);
+    }
   for (int i = 0; i < NSINK; i++)
     if (a->sinks[i]) VT(a->sinks[i], 7, HRESULT (*)(void *, MsgArg))(a->sinks[i], arg);
 }
@@ -163,37 +180,38 @@ static HRESULT GetNetworkStatistics(App *a, int ch, Stat *s) {
   return 0;
 }
 
-/* Lists: Add gives the next free element of a list of n, or 0 when it is full. */
-static void *Add(void *list, uint16_t *n, int max, size_t size) {
-  return *n < max ? memset((char *)list + (*n)++ * size, 0, size) : 0;
+/* Lists of n elements: Add appends a copy of v, which may be the first part of an element. */
+static HRESULT Add(void *list, uint16_t *n, int max, size_t size, const void *v, size_t vsize) {
+  if (*n >= max) return E_OUTOFMEMORY;
+  memcpy(memset((char *)list + (*n)++ * size, 0, size), v, vsize);
+  return 0;
+}
+static HRESULT Get(void *list, int n, int i, size_t size, void *out, size_t osize) {
+  return i < n ? memcpy(out, (char *)list + i * size, osize), 0 : E_INVALIDARG;
 }
 static HRESULT Del(void *list, uint16_t *n, int i, size_t size) {
   if (i >= *n) return E_INVALIDARG;
   memmove((char *)list + i * size, (char *)list + (i + 1) * size, (--*n - i) * size);
   return 0;
 }
-#define ADD(list, n, max) Add(list, &(n), max, sizeof *(list))
+#define ADD(list, n, max, v) Add(list, &(n), max, sizeof *(list), v, sizeof *(v))
+#define GET(list, n, i, out) Get(list, n, i, sizeof *(list), out, sizeof *(out))
 #define DEL(list, n, i) Del(list, &(n), i, sizeof *(list))
 #define ITX(i) if ((i) >= a->c.ntx) return E_INVALIDARG; Tx *t = &a->c.tx[i]
 
-static HRESULT AddTxBlock(App *a, TxBlk *b) {
-  Tx *t = ADD(a->c.tx, a->c.ntx, NTX);
-  return t ? t->b = *b, 0 : E_OUTOFMEMORY;
-}
+static HRESULT AddTxBlock(App *a, TxBlk *b) { return ADD(a->c.tx, a->c.ntx, NTX, b); }
 static HRESULT GetTxBlockCount(App *a, uint16_t *n) { return *n = a->c.ntx, 0; }
-static HRESULT GetTxBlock(App *a, uint16_t i, TxBlk *b) { ITX(i); return *b = t->b, 0; }
+static HRESULT GetTxBlock(App *a, uint16_t i, TxBlk *b) { return GET(a->c.tx, a->c.ntx, i, b); }
 static HRESULT DeleteTxBlock(App *a, uint16_t i) { return DEL(a->c.tx, a->c.ntx, i); }
 static HRESULT ClearTxBlockList(App *a) { return a->c.ntx = 0; }
 static HRESULT AddMsgToTxBlock(App *a, uint16_t i, Msg *m) {
   ITX(i);
-  if (m->len > 8) return E_INVALIDARG;
-  Msg *slot = ADD(t->m, t->n, NFR);
-  return slot ? *slot = *m, 0 : E_OUTOFMEMORY;
+  return m->len > 8 ? E_INVALIDARG : ADD(t->m, t->n, NFR, m);
 }
 static HRESULT GetMsgCount(App *a, uint16_t i, uint16_t *n) { ITX(i); return *n = t->n, 0; }
 static HRESULT GetMsgFromTxBlock(App *a, uint16_t i, uint16_t j, Msg *m) {
   ITX(i);
-  return j < t->n ? *m = t->m[j], 0 : E_INVALIDARG;
+  return GET(t->m, t->n, j, m);
 }
 static HRESULT DeleteMsgFromTxBlock(App *a, uint16_t i, uint16_t j) { ITX(i); return DEL(t->m, t->n, j); }
 static HRESULT ClearMsgList(App *a, uint16_t i) { ITX(i); return t->n = 0; }
@@ -215,10 +233,10 @@ static HRESULT SendKeyValue(App *a, uint8_t keyval) {
   return 0;
 }
 
-/* A BSTR's characters (of the Basic Multilingual Plane) as UTF-8, at most PATH bytes. */
-static char *Utf8(const uint16_t *w, char *s) {
+/* A BSTR's characters (of the Basic Multilingual Plane) as UTF-8, in n bytes at most. */
+static char *Utf8(const uint16_t *w, char *s, int n) {
   char *p = s;
-  for (; w && *w && p < s + PATH - 3; w++)
+  for (; w && *w && p < s + n - 3; w++)
     if (*w < 0x80) *p++ = *w;
     else if (*w < 0x800) *p++ = 0xC0 | *w >> 6, *p++ = 0x80 | (*w & 63);
     else *p++ = 0xE0 | *w >> 12, *p++ = 0x80 | (*w >> 6 & 63), *p++ = 0x80 | (*w & 63);
@@ -226,10 +244,9 @@ static char *Utf8(const uint16_t *w, char *s) {
   return s;
 }
 static HRESULT AddSimulatedSystem(App *a, const uint16_t *path) {
-  uint16_t *sim = ADD(a->c.sim, a->c.nsim, NSIM);
-  if (!sim) return E_OUTOFMEMORY;
-  for (int k = 0; path && path[k] && k < PATH - 1; k++) sim[k] = path[k];
-  return 0;
+  uint32_t bytes = path ? ((uint32_t *)path)[-1] : 0; /* a BSTR's length comes before it */
+  if (bytes > 2 * PATH - 2) bytes = 2 * PATH - 2;
+  return Add(a->c.sim, &a->c.nsim, NSIM, sizeof *a->c.sim, path, bytes);
 }
 static HRESULT GetSimulatedSystemCount(App *a, uint16_t *n) { return *n = a->c.nsim, 0; }
 static HRESULT GetSimulatedSystemName(App *a, uint16_t i, uint16_t **out) {
@@ -245,7 +262,7 @@ static HRESULT DeleteSimulatedSystem(App *a, uint16_t i) { return DEL(a->c.sim, 
 /* The stand-in cannot run a simulated system's code: it only says what it would do. */
 static HRESULT Dlls(App *a, const char *verb) {
   char s[PATH];
-  for (int i = 0; i < a->c.nsim; i++) printf("stand-in: %s simulated system %s\n", verb, Utf8(a->c.sim[i], s));
+  for (int i = 0; i < a->c.nsim; i++) printf("stand-in: %s simulated system %s\n", verb, Utf8(a->c.sim[i], s, PATH));
   return 0;
 }
 static HRESULT LoadAllDll(App *a) { return Dlls(a, "loads"); }
@@ -257,30 +274,120 @@ static HRESULT EnableDisableHandlers(App *a, int on, int type) {
   return 0;
 }
 
+static HRESULT AddLoggingBlock(App *a, LogBlk *b) { return ADD(a->c.log, a->c.nlog, NLOG, b); }
+static HRESULT GetLoggingBlockCount(App *a, uint16_t *n) { return *n = a->c.nlog, 0; }
+static HRESULT GetLoggingBlock(App *a, uint16_t i, LogBlk *b) { return GET(a->c.log, a->c.nlog, i, b); }
+static HRESULT RemoveLoggingBlock(App *a, uint16_t i) { return DEL(a->c.log, a->c.nlog, i); }
+static HRESULT ClearLoggingBlockList(App *a) { return a->c.nlog = 0; }
+static HRESULT StopLogging(App *a) {
+  for (int i = 0; i < NLOG; i++)
+    if (a->logs[i]) fclose(a->logs[i]), a->logs[i] = 0;
+  return 0;
+}
+static HRESULT StartLogging(App *a) {
+  StopLogging(a);
+  for (int i = 0; i < a->c.nlog; i++)
+    if (!(a->logs[i] = fopen(a->c.log[i].path, a->c.log[i].overwrite ? "w" : "a")))
+      return StopLogging(a), E_FAIL;
+  return 0;
+}
+static HRESULT WriteToLogFile(App *a, uint16_t i, const uint16_t *text) {
+  char s[4096];
+  if (i >= a->c.nlog) return E_INVALIDARG;
+  if (!a->logs[i]) return E_FAIL;
+  fprintf(a->logs[i], "%s\n", Utf8(text, s, sizeof s));
+  return 0;
+}
+
+#define ISCH(i) if ((i) >= a->c.nsch) return E_INVALIDARG; Scheme *h = &a->c.sch[i]
+static HRESULT AddFilterScheme(App *a, const uint16_t *name, int16_t pass) {
+  Scheme h = {.pass = pass != 0};
+  Utf8(name, h.name, sizeof h.name);
+  return ADD(a->c.sch, a->c.nsch, NSCH, &h);
+}
+static HRESULT GetFilterScheme(App *a, uint16_t i, const uint16_t *name, int16_t *pass) {
+  ISCH(i);
+  return *pass = h->pass ? -1 : 0, 0;
+}
+static HRESULT GetFilterSchCount(App *a, uint16_t *n) { return *n = a->c.nsch, 0; }
+static HRESULT UpdateFilterSch(App *a, uint16_t i, Filter *f) {
+  ISCH(i);
+  return ADD(h->f, h->n, NFLT, f);
+}
+static HRESULT GetFilterCountInSch(App *a, uint16_t i, uint16_t *n) { ISCH(i); return *n = h->n, 0; }
+static HRESULT GetFilterInFilterSch(App *a, uint16_t i, uint16_t j, Filter *f) {
+  ISCH(i);
+  return GET(h->f, h->n, j, f);
+}
+static HRESULT DeleteFilterInSch(App *a, uint16_t i, uint16_t j) { ISCH(i); return DEL(h->f, h->n, j); }
+static HRESULT EnableFilterSch(App *a, int module, int on) {
+  if (module < 0 || module > 1) return E_INVALIDARG;
+  return a->c.filtering[module] = on != 0, 0;
+}
+
+static HRESULT Save(App *a, const char *path) {
+  FILE *f = fopen(path, "wb");
+  int ok = f && fwrite(MAGIC, 8, 1, f) && fwrite(&a->c, sizeof a->c, 1, f);
+  if (!f || fclose(f) || !ok) return E_FAIL;
+  if (path != a->file) strcpy(a->file, path);
+  return 0;
+}
+static HRESULT SaveConfiguration(App *a) { return a->file[0] ? Save(a, a->file) : E_FAIL; }
+static HRESULT SaveConfigurationAs(App *a, const uint16_t *path) {
+  char s[PATH];
+  return Save(a, Utf8(path, s, PATH));
+}
+static HRESULT LoadConfiguration(App *a, const uint16_t *path) {
+  Config c;
+  char s[PATH], magic[8];
+  FILE *f = fopen(Utf8(path, s, PATH), "rb");
+  int ok = f && fread(magic, 8, 1, f) && !memcmp(magic, MAGIC, 8) && fread(&c, sizeof c, 1, f) &&
+           fgetc(f) == EOF;
+  if (f) fclose(f);
+  if (!ok) return E_FAIL;
+  a->c = c;
+  strcpy(a->file, s);
+  return 0;
+}
+
+/* The database: one message a line, its name, ID in hex and data length. */
+static HRESULT ImportDatabase(App *a, const uint16_t *path) {
+  char s[PATH];
+  DbMsg m;
+  HRESULT hr = 0;
+  FILE *f = fopen(Utf8(path, s, PATH), "r");
+  if (!f) return E_FAIL;
+  a->c.ndb = 0;
+  while (!hr && fscanf(f, "%63s %x %hhu", m.name, &m.info.id, &m.info.len) == 3)
+    hr = ADD(a->c.db, a->c.ndb, NDB, &m);
+  fclose(f);
+  return hr;
+}
+static HRESULT GetMsgInfo(App *a, const uint16_t *name, MsgInfo *info) {
+  char s[64];
+  Utf8(name, s, sizeof s);
+  for (int i = 0; i < a->c.ndb; i++)
+    if (!strcmp(a->c.db[i].name, s)) return *info = a->c.db[i].info, 0;
+  return E_INVALIDARG;
+}
+
 static void *app_vt[] = {
   QI, AddRef, Release, NotImpl, NotImpl, NotImpl, NotImpl, /* IUnknown, IDispatch */
-  Connect, LoadAllDll, UnLoadAllDll, StartTxMsgBlock,
-  StopTxMsgBlock, ResetHW, ResetSW, NotImpl /* StartLogging */,
-  NotImpl /* StopLogging */, NotImpl /* WriteToLogFile */, DisplayWindow,
-  SendKeyValue, NotImpl /* LoadConfiguration */, NotImpl /* ImportDatabase */,
-  EnableDisableHandlers, GetErrorCounter, SendCANMSg, GetNetworkStatistics,
-  NotImpl /* GetMsgInfo */, NotImpl /* SaveConfiguration */, NotImpl /* AddLoggingBlock */,
-  NotImpl /* SaveConfigurationAs */, AddTxBlock, GetTxBlockCount,
-  GetTxBlock, DeleteTxBlock, ClearTxBlockList,
-  AddMsgToTxBlock, GetMsgCount, GetMsgFromTxBlock,
-  DeleteMsgFromTxBlock, ClearMsgList, NotImpl /* AddFilterScheme */,
-  NotImpl /* GetFilterScheme */, NotImpl /* GetFilterSchCount */, NotImpl /* UpdateFilterSch */,
-  NotImpl /* GetFilterCountInSch */, NotImpl /* GetFilterInFilterSch */,
-  NotImpl /* DeleteFilterInSch */, NotImpl /* EnableFilterSch */, AddSimulatedSystem,
-  GetSimulatedSystemCount, GetSimulatedSystemName,
-  DeleteSimulatedSystem, NotImpl /* RemoveLoggingBlock */,
-  NotImpl /* GetLoggingBlockCount */, NotImpl /* ClearLoggingBlockList */, NotImpl /* GetLoggingBlock */};
+  Connect, LoadAllDll, UnLoadAllDll, StartTxMsgBlock, StopTxMsgBlock, ResetHW, ResetSW,
+  StartLogging, StopLogging, WriteToLogFile, DisplayWindow, SendKeyValue, LoadConfiguration,
+  ImportDatabase, EnableDisableHandlers, GetErrorCounter, SendCANMSg, GetNetworkStatistics,
+  GetMsgInfo, SaveConfiguration, AddLoggingBlock, SaveConfigurationAs, AddTxBlock, GetTxBlockCount,
+  GetTxBlock, DeleteTxBlock, ClearTxBlockList, AddMsgToTxBlock, GetMsgCount, GetMsgFromTxBlock,
+  DeleteMsgFromTxBlock, ClearMsgList, AddFilterScheme, GetFilterScheme, GetFilterSchCount,
+  UpdateFilterSch, GetFilterCountInSch, GetFilterInFilterSch, DeleteFilterInSch, EnableFilterSch,
+  AddSimulatedSystem, GetSimulatedSystemCount, GetSimulatedSystemName, DeleteSimulatedSystem,
+  RemoveLoggingBlock, GetLoggingBlockCount, ClearLoggingBlockList, GetLoggingBlock};
 
+__attribute__((constructor)) static void Unbuffered(void) { setvbuf(stdout, 0, _IONBF, 0); }
 HRESULT CoCreateInstance(const GUID *clsid, void *outer, uint32_t ctx, const GUID *iid, void **out) {
   App *a;
   HRESULT hr;
   if (!EQ(clsid, &CLSID_Application)) return *out = 0, 0x80040154; /* REGDB_E_CLASSNOTREG */
-  setvbuf(stdout, 0, _IONBF, 0);
   a = calloc(1, sizeof *a);
   a->vt = app_vt, a->cpc = cpc_vt, a->cp = cp_vt, a->refs = 1;
   hr = QI(a, iid, out);
