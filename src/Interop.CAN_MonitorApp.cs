@@ -88,14 +88,9 @@ namespace CAN_MonitorApp {
         /// </summary>
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
-            Guid tmp = new Guid(new byte[] {
-                136, 64, 50, 18, 142, 116, 23, 64, 186, 90, 
-                59, 127, 97, 206, 143, 191 });
+            Guid iid = typeof(_IAppEvents).GUID;
             
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pCP);
-            m_ConnectionPoint = 
-                (System.Runtime.InteropServices.ComTypes.IConnectionPoint)pCP;
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
