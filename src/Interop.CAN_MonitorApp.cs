@@ -54,12 +54,12 @@ namespace CAN_MonitorApp {
         public _IAppEvents_OnMessageReceivedEventHandler m_OnMessageReceivedDelegate;
         public int m_dwCookie;
 
-        public void OnMessageReceived(CAN_MSGS a)
+        public void OnMessageReceived(CAN_MSGS sMsg)
         {
             // This null check covers the gap between Advise and the delegate assignment in
             // add_OnMessageReceived, when events may already arrive.
             if (m_OnMessageReceivedDelegate != null)
-                m_OnMessageReceivedDelegate(a);
+                m_OnMessageReceivedDelegate(sMsg);
         }
 
         /// <summary>
@@ -550,11 +550,11 @@ namespace CAN_MonitorApp {
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeLibType(TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDispatchable)]
     public interface _IAppEvents {
-        [DispId(1)] void OnMessageReceived(CAN_MSGS a);
+        [DispId(1)] void OnMessageReceived(CAN_MSGS sMsg);
     }
     
     [ComVisible(false)]
-    public delegate void _IAppEvents_OnMessageReceivedEventHandler(CAN_MSGS a);
+    public delegate void _IAppEvents_OnMessageReceivedEventHandler(CAN_MSGS sMsg);
     
     [ComEventInterface(typeof(_IAppEvents), typeof(_IAppEvents_EventProvider))]
     [ComVisible(false)]
